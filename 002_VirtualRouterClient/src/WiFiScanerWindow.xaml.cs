@@ -280,6 +280,8 @@ namespace VirtualRouterClient
             trayIcon.Show();
             trayIcon.Text = "Wi-Fi Share (Disabled)";
             trayIcon.DoubleClick += new EventHandler(trayIcon_DoubleClick);
+            myApp.VirtualRouterServiceConnected += myApp_VirtualRouterServiceConnected;
+            myApp.VirtualRouterServiceDisconnected += myApp_VirtualRouterServiceDisconnected;
 
             System.Windows.Forms.ContextMenuStrip trayMenu = new System.Windows.Forms.ContextMenuStrip();
             trayMenu.Items.Add("&Manage Wi-Fi Share...", null, new EventHandler(TrayIcon_Menu_Manage));
@@ -460,9 +462,7 @@ namespace VirtualRouterClient
             int hexLen = (int)ssid.SSIDLength;
             for (int idx = 0; idx < hexLen; idx++)
             {
-                // Each byte is written without zero padding. The bytes 0x0A and 0x41 give "a41",
-                // not "0a41".
-                hexStr += string.Format("{0:x}", ssid.SSID[idx]);
+                hexStr += string.Format("{0:x2}", ssid.SSID[idx]);
             }
             return hexStr;
         }
@@ -515,10 +515,9 @@ namespace VirtualRouterClient
             else if (realRowIndex >= _WirelessLanCollection.Count)
                 return true;
 
-            // No announced senders means no row can receive files.
+            // With no announced sender a row is allowed too, like the unknown cases above.
             if (_SenderCollection.Count == 0)
             {
-                retVal = false;
                 return retVal;
             }
 
@@ -659,9 +658,6 @@ namespace VirtualRouterClient
                 if (wlanSsid.Length > 0)
                 {
                     m_lblWlanNameData.Content = wlanSsid;
-                    // The SSID of the current connection becomes the target that DisconnectToSSID
-                    // later removes.
-                    _targetSelectedSsid = wlanSsid;
                 }
 
                 if (wlanIpAddress.Length > 0)
@@ -1248,6 +1244,7 @@ namespace VirtualRouterClient
 
         private void statusbar_OnDisplayWlanNotification(string statusDescription)
         {
+            lblStatus1.Content = statusDescription;
         }
 
         private void statusbar3_OnDisplayWlanNotification(string statusDescription)

@@ -1,0 +1,53 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace VirtualRouterClient
+{
+    /// <summary>
+    /// The tray icon of the window, over Windows Forms' NotifyIcon.
+    /// </summary>
+    public class WpfNotifyIcon : IDisposable
+    {
+        private readonly NotifyIcon _notifyIcon = new NotifyIcon();
+
+        public Icon Icon
+        {
+            get { return _notifyIcon.Icon; }
+            set { _notifyIcon.Icon = value; }
+        }
+
+        public string Text
+        {
+            get { return _notifyIcon.Text; }
+            set { _notifyIcon.Text = value; }
+        }
+
+        public ContextMenuStrip ContextMenuStrip
+        {
+            get { return _notifyIcon.ContextMenuStrip; }
+            set { _notifyIcon.ContextMenuStrip = value; }
+        }
+
+        public event EventHandler DoubleClick
+        {
+            add { _notifyIcon.DoubleClick += value; }
+            remove { _notifyIcon.DoubleClick -= value; }
+        }
+
+        public void Show()
+        {
+            _notifyIcon.Visible = true;
+        }
+
+        public void Hide()
+        {
+            _notifyIcon.Visible = false;
+        }
+
+        public void Dispose()
+        {
+            _notifyIcon.Dispose();
+        }
+    }
+}
