@@ -1961,7 +1961,7 @@ namespace VirtualRouterClient
         }
 
         // LiveUpdate
-        private void TrayIcon_Menu_LiveUpdate(object sender, EventArgs e)
+        private static void TrayIcon_Menu_LiveUpdate(object sender, EventArgs e)
         {
             try
             {
@@ -1987,9 +1987,9 @@ namespace VirtualRouterClient
         }
 
         // Check for updates
-        private void TrayIcon_Menu_CheckforUpdates(object sender, EventArgs e)
+        private static void TrayIcon_Menu_CheckforUpdates(object sender, EventArgs e)
         {
-
+            TrayIcon_Menu_LiveUpdate(sender, e);
         }
 
         // About
@@ -2460,6 +2460,7 @@ namespace VirtualRouterClient
                         handled = true;
                         break;
                     case _UpdateSysMenuID:
+                        TrayIcon_Menu_CheckforUpdates(null, EventArgs.Empty);
                         handled = true;
                         break;
                     default:
