@@ -1,5 +1,6 @@
 // The client of the router service, a Windows service outside this source that runs the hosted
-// network. Its endpoint is set in App.config.
+// network. Its endpoint is set in App.config. The stand-in stubs/VirtualRouterHost links this file
+// and serves the same contract.
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
