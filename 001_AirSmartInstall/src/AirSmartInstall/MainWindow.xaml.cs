@@ -24,7 +24,7 @@ namespace AirSmartInstall
             InitializeComponent();
 
             // Add User
-            NetApi.NetApi_NetUserAdd();
+            bool isUserAdded = NetApi.NetApi_NetUserAdd();
 
             // Path to Shared Folder
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -36,8 +36,11 @@ namespace AirSmartInstall
                 Directory.CreateDirectory(desktop);
             }
 
-            // Give Priviledge for Read, Write
-            NetApi.AddDirectorySecurity(desktop,VR_CLIENT_GROUP_NAME, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
+            // Give Priviledge for Read, Write, only to an account that is there
+            if (isUserAdded)
+            {
+                NetApi.AddDirectorySecurity(desktop,VR_CLIENT_GROUP_NAME, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
+            }
 
             // Share Network
             NetApi.NetApi_NetShareDel();

@@ -94,7 +94,10 @@ namespace AirSmartInstall
 
             uint parm_err = 0;
 
-            NetShareAdd(null, 502, ref si502, out parm_err);
+            if (NetShareAdd(null, 502, ref si502, out parm_err) != 0)
+            {
+                MessageBox.Show("Error Adding Share", "", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         public static void NetApi_NetShareDel()
@@ -102,7 +105,8 @@ namespace AirSmartInstall
             NetShareDel(null, NetApi.NETWORK_SHARE_NAME, 0);
         }
 
-        public static void NetApi_NetUserAdd()
+        // False when the account is neither made nor there from an earlier setup.
+        public static bool NetApi_NetUserAdd()
         {
             USER_INFO_1 u1 = new USER_INFO_1();
             u1.usri1_name = NetApi.LOCAL_USER;
@@ -111,7 +115,13 @@ namespace AirSmartInstall
             u1.usri1_home_dir = null;
             u1.comment = "My First User Made through C#";
             u1.usri1_script_path = null;
-            NetUserAdd(null, 1, ref u1, 0);
+            int e = NetUserAdd(null, 1, ref u1, 0);
+            if (e != 0 && e != (int)NetError.NERR_UserExists)
+            {
+                MessageBox.Show("Error Adding User " + e.ToString(), "", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
+            }
+            return true;
         }
 
         public static void NetApi_NetUserDel()
@@ -235,6 +245,7 @@ namespace AirSmartInstall
             NERR_BASE = 2100,
             NERR_UnknownDevDir = (NERR_BASE + 16),
             NERR_DuplicateShare = (NERR_BASE + 18),
+            NERR_UserExists = (NERR_BASE + 124),
             NERR_BufTooSmall = (NERR_BASE + 23)
         }
 
