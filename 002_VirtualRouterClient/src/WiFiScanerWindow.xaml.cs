@@ -840,10 +840,12 @@ namespace VirtualRouterClient
 
                 Thread thread = new Thread(new ParameterizedThreadStart(HandleFileOperation));
                 thread.IsBackground = true;
-                thread.Start(newFileCollection);
 
-                // Last, Add backgroud thread object into managed collection
-                _ActiveThreadFileTransmissions.Add(thread.ManagedThreadId, thread);
+                // Add backgroud thread object into managed collection before it starts, so that
+                // its removal can't come first
+                lock (_ActiveThreadFileTransmissions)
+                    _ActiveThreadFileTransmissions.Add(thread.ManagedThreadId, thread);
+                thread.Start(newFileCollection);
             }
             catch(Exception ex)
             {
@@ -870,6 +872,8 @@ namespace VirtualRouterClient
                 MessageBox.Show(msg, WLAN_PRODUCT_NAME, MessageBoxButton.OK, MessageBoxImage.Error);
                 labelStr = " ";
                 Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { labelStr });
+                lock (_ActiveThreadFileTransmissions)
+                    _ActiveThreadFileTransmissions.Remove(Thread.CurrentThread.ManagedThreadId);
                 return;
             }
 
@@ -999,7 +1003,8 @@ namespace VirtualRouterClient
                 }
 
                 // Last, Remove backgroud thread object whose transmission was completed
-                _ActiveThreadFileTransmissions.Remove(Thread.CurrentThread.ManagedThreadId);
+                lock (_ActiveThreadFileTransmissions)
+                    _ActiveThreadFileTransmissions.Remove(Thread.CurrentThread.ManagedThreadId);
                 if (IsActiveThreadFileTransmissionsEmpty() == true)
                 {
                     labelStr = "Disconnect with remote computer.";
@@ -1011,6 +1016,8 @@ namespace VirtualRouterClient
             catch(Exception ex)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] Error: {0}", ex.ToString());
+                lock (_ActiveThreadFileTransmissions)
+                    _ActiveThreadFileTransmissions.Remove(Thread.CurrentThread.ManagedThreadId);
             }
         }
 
