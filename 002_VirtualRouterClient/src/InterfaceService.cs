@@ -11,7 +11,7 @@ namespace VirtualRouterClient
     public class InterfaceService
     {
         // One entry a network, in the order of GetAvailableNetworkList(0): the window finds a
-        // dropped row's network again by its index.
+        // dropped row's network again by its SSID.
         public IEnumerable GetWifiInfo()
         {
             List<WirelessLanData> wifiInfo = new List<WirelessLanData>();

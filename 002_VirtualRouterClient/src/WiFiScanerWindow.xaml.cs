@@ -800,9 +800,9 @@ namespace VirtualRouterClient
                 }
 
                 Wlan.WlanAvailableNetwork[] wlanBssEntries = iface.GetAvailableNetworkList(0);
-                // dropRowIndex is the list row stored by CopyFileOperation. It is used here as an
-                // index into the interface's current available-network list.
-                network = wlanBssEntries[dropRowIndex];
+                // dropRowIndex is the list row stored by CopyFileOperation. Its SSID is looked up in
+                // the interface's current available-network list, whose order may differ.
+                network = wlanBssEntries.First(entry => ConvertToString_SSID(entry.dot11Ssid) == _WirelessLanCollection[dropRowIndex].serviceSetId);
 
                 _targetIPAddress = RetrieveGatewayIPAddress(iface.InterfaceName);
                 _targetSelectedSsid = ConvertToString_SSID(network.dot11Ssid);
