@@ -927,8 +927,8 @@ namespace VirtualRouterClient
                         {
                             Thread.Sleep(1 * 1000);
                             status = ms.CheckUploadStatus();
-                            // CMS_CLOSED ends the loop as the normal finish. The "completed" label
-                            // after the loop is shown both after this and after a timeout.
+                            // CMS_CLOSED ends the loop as the normal finish. After a timeout idx
+                            // is 0 and the label after the loop says that sending failed.
                             if (status == ClientMechState.CMS_CLOSED)
                             {
                                 ms.StopAsynUploadFile();
@@ -985,7 +985,7 @@ namespace VirtualRouterClient
                             }
                         } while (true);
 
-                        labelStr = "Sending file(s) is completed.";
+                        labelStr = (idx == 0) ? "Sending file(s) is failed." : "Sending file(s) is completed.";
                         Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { labelStr });
                     }
                     else
