@@ -1390,42 +1390,51 @@ namespace VirtualRouterClient
                     statusDescription = string.Format("The WLAN interface is {0}.", state.ToString());
                     statusbar_OnDisplayWlanNotification(statusDescription);
 
-                    do
+                    // The remote computer is searched for on a thread of its own, so the window goes
+                    // on answering. Drops wait until the search ends.
+                    wlanListView_DisableAllowDrop();
+                    Thread searchThread = new Thread(() =>
                     {
-                        statusDescription = "Searching for the remote computer...";
-                        Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { statusDescription });
-
-                        _targetIPAddress = RetrieveGatewayIPAddress(iface.InterfaceName);
-                        iIppIndex = iIppIndex + 1;
-                        // The counter is checked before the ping, so the 20th pass gives up
-                        // without pinging. The user sees an error, and the dropped files stay in
-                        // _FileDropCollection.
-                        if (iIppIndex == 20)
+                        do
                         {
-                            iIppIndex = 0;
-                            statusDescription = string.Format("Unable to connect to the remote computer. Please try again.");
-                            MessageBox.Show(statusDescription, WLAN_PRODUCT_NAME, MessageBoxButton.OK, MessageBoxImage.Error);
-                            statusDescription = " ";
+                            statusDescription = "Searching for the remote computer...";
                             Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { statusDescription });
-                            return;
-                        }
-                        if (_targetIPAddress != "0.0.0.0" && _targetIPAddress.IndexOf("169.") != 0)
-                        {
-                            PingReply pingReply = pingSender.Send(_targetIPAddress);
-                            // The status is compared by its enum name, so "Success" must match
-                            // IPStatus.Success exactly.
-                            if (pingReply.Status.ToString() == "Success")
+
+                            _targetIPAddress = RetrieveGatewayIPAddress(iface.InterfaceName);
+                            iIppIndex = iIppIndex + 1;
+                            // The counter is checked before the ping, so the 20th pass gives up
+                            // without pinging. The user sees an error, and the dropped files stay in
+                            // _FileDropCollection.
+                            if (iIppIndex == 20)
                             {
-                                break;
+                                iIppIndex = 0;
+                                statusDescription = string.Format("Unable to connect to the remote computer. Please try again.");
+                                MessageBox.Show(statusDescription, WLAN_PRODUCT_NAME, MessageBoxButton.OK, MessageBoxImage.Error);
+                                statusDescription = " ";
+                                Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { statusDescription });
+                                Dispatcher.Invoke(new Action(wlanListView_EnableAllowDrop));
+                                return;
                             }
-                        }
-                        Thread.Sleep(3 * 1000);
-                    } while (true);
+                            if (_targetIPAddress.Length > 0 && _targetIPAddress != "0.0.0.0" && _targetIPAddress.IndexOf("169.") != 0)
+                            {
+                                PingReply pingReply = pingSender.Send(_targetIPAddress);
+                                // The status is compared by its enum name, so "Success" must match
+                                // IPStatus.Success exactly.
+                                if (pingReply.Status.ToString() == "Success")
+                                {
+                                    break;
+                                }
+                            }
+                            Thread.Sleep(3 * 1000);
+                        } while (true);
 
-                    // Bind the actual target ssid for uploading files operation
-                    _targetSelectedSsid = ConvertToString_SSID(network.dot11Ssid);
-
-                    DoAcceptFileTransferCallback(_FileDropCollection);
+                        // Bind the actual target ssid for uploading files operation
+                        _targetSelectedSsid = ConvertToString_SSID(network.dot11Ssid);
+                        Dispatcher.Invoke(new Action(() => DoAcceptFileTransferCallback(_FileDropCollection)));
+                        Dispatcher.Invoke(new Action(wlanListView_EnableAllowDrop));
+                    });
+                    searchThread.IsBackground = true;
+                    searchThread.Start();
                 }
                 else if (state == Wlan.WlanInterfaceState.Disconnected)
                 {
