@@ -2341,8 +2341,9 @@ namespace VirtualRouterClient
             // The UI thread is not a background thread and loops forever, so it must be aborted or
             // it would keep the process alive.
             threadUpdateUI.Abort();
-            // A listener exists only when the window closes in File Transfer mode.
-            if (Settings.Default.Mode == 1)
+            // A listener exists once File Transfer mode was chosen. The saved mode may have been
+            // reset to 2 since, while the server thread still listens.
+            if (Listener != null)
             {
                 Listener.Stop();
             }
