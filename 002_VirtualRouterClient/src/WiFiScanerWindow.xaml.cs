@@ -2556,7 +2556,14 @@ namespace VirtualRouterClient
                     myApp.VirtualRouter.Stop();
                 }
 
-                System.Diagnostics.Process.Start("AirSmartReset.exe");
+                try
+                {
+                    System.Diagnostics.Process.Start("AirSmartReset.exe");
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] Error: {0}", ex.ToString());
+                }
 
                 sethostednetwork();
             }
