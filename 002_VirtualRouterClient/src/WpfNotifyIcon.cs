@@ -11,10 +11,18 @@ namespace VirtualRouterClient
     {
         private readonly NotifyIcon _notifyIcon = new NotifyIcon();
 
+        // The icon that a new one replaces is disposed: the window makes a new icon on each
+        // refresh.
         public Icon Icon
         {
             get { return _notifyIcon.Icon; }
-            set { _notifyIcon.Icon = value; }
+            set
+            {
+                Icon replaced = _notifyIcon.Icon;
+                _notifyIcon.Icon = value;
+                if (replaced != null && replaced != value)
+                    replaced.Dispose();
+            }
         }
 
         public string Text
