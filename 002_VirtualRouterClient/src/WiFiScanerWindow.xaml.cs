@@ -160,18 +160,18 @@ namespace VirtualRouterClient
             // Dispatcher.Invoke. A negative count is reset to 0 and shown as idle.
             if (Global.iReceiveCount > 0)
             {
-                Dispatcher.Invoke(new OnDisplayWlanNotification(Image32_OnDisplayWlanNotification), new object[] { statusDescription });
+                Dispatcher.Invoke(new OnDisplayWlanNotification(ImageRxLight_OnDisplayWlanNotification), new object[] { statusDescription });
             }
             else if (Global.iReceiveCount == 0)
             {
                 statusDescription = "";
-                Dispatcher.Invoke(new OnDisplayWlanNotification(Image31_OnDisplayWlanNotification), new object[] { statusDescription });
+                Dispatcher.Invoke(new OnDisplayWlanNotification(ImageRxDark_OnDisplayWlanNotification), new object[] { statusDescription });
             }
             else if (Global.iReceiveCount < 0)
             {
                 Global.iReceiveCount = 0;
                 statusDescription = "";
-                Dispatcher.Invoke(new OnDisplayWlanNotification(Image31_OnDisplayWlanNotification), new object[] { statusDescription });
+                Dispatcher.Invoke(new OnDisplayWlanNotification(ImageRxDark_OnDisplayWlanNotification), new object[] { statusDescription });
             }
 
             try
@@ -179,11 +179,11 @@ namespace VirtualRouterClient
                 // The transmit icon is lit while at least one upload thread is registered.
                 if (_ActiveThreadFileTransmissions.Count == 0)
                 {
-                    Dispatcher.Invoke(new OnDisplayWlanNotification(Image_OnDisplayWlanNotification), new object[] { statusDescription });
+                    Dispatcher.Invoke(new OnDisplayWlanNotification(ImageTxDark_OnDisplayWlanNotification), new object[] { statusDescription });
                 }
                 else
                 {
-                    Dispatcher.Invoke(new OnDisplayWlanNotification(Image1_OnDisplayWlanNotification), new object[] { statusDescription });
+                    Dispatcher.Invoke(new OnDisplayWlanNotification(ImageTxLight_OnDisplayWlanNotification), new object[] { statusDescription });
                 }
             }
             catch (System.Exception ex)
@@ -1258,22 +1258,22 @@ namespace VirtualRouterClient
         {
         }
 
-        private void Image_OnDisplayWlanNotification(string statusDescription)
+        private void ImageTxDark_OnDisplayWlanNotification(string statusDescription)
         {
             image2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Icons/TX_dark.png"));
         }
 
-        private void Image1_OnDisplayWlanNotification(string statusDescription)
+        private void ImageTxLight_OnDisplayWlanNotification(string statusDescription)
         {
             image2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Icons/TX_light.png"));
         }
 
-        private void Image31_OnDisplayWlanNotification(string statusDescription)
+        private void ImageRxDark_OnDisplayWlanNotification(string statusDescription)
         {
             image3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Icons/RX_dark.png"));
         }
 
-        private void Image32_OnDisplayWlanNotification(string statusDescription)
+        private void ImageRxLight_OnDisplayWlanNotification(string statusDescription)
         {
             image3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Icons/RX_light.png"));
         }
