@@ -1945,7 +1945,7 @@ namespace VirtualRouterClient
             }
         }
 
-        private void RequestScan4AvailableNetwork0()
+        private void RequestScanForAvailableNetworks()
         {
             WlanClient.WlanInterface[] wlanInterfaces = _wlanScaner.Interfaces;
             foreach (WlanClient.WlanInterface wlanIface in wlanInterfaces)
@@ -1954,7 +1954,7 @@ namespace VirtualRouterClient
             }
         }
 
-        private void RequestScan4AvailableNetwork1()
+        private void UpdateAvailableNetworks()
         {
             UpdateSsidListView();
             UpdateActiveWirelessNetworkInformation();
@@ -2359,9 +2359,9 @@ namespace VirtualRouterClient
                 // A hardware scan is requested on every 12th pass. With 5-second passes that is
                 // about once a minute, while the list and status are refreshed every pass.
                 if ((idx % 12) == 0)
-                    this.Dispatcher.Invoke(new Action(RequestScan4AvailableNetwork0));
+                    this.Dispatcher.Invoke(new Action(RequestScanForAvailableNetworks));
                 idx++;
-                this.Dispatcher.Invoke(new Action(RequestScan4AvailableNetwork1));
+                this.Dispatcher.Invoke(new Action(UpdateAvailableNetworks));
                 this.Dispatcher.Invoke(new Action(UpdateDisplay));
                 Thread.Sleep(1000 * 5);
             }
