@@ -857,7 +857,7 @@ namespace VirtualRouterClient
         private void HandleFileOperation(object client)
         {
             int retVal = 0;
-            int iIppIndex = 0;
+            int iRetryIndex = 0;
 
             ClientMech ms = new ClientMech();
             StringCollection uploadFileCollection = (StringCollection)client;
@@ -880,7 +880,7 @@ namespace VirtualRouterClient
             try
             {
                 // This loop tries to connect every 3 seconds. It stops on success (retVal 0) or
-                // once iIppIndex reaches 10, so it waits about 30 seconds at most before giving
+                // once iRetryIndex reaches 10, so it waits about 30 seconds at most before giving
                 // up.
                 do
                 {
@@ -889,14 +889,14 @@ namespace VirtualRouterClient
                     {
                         break;
                     }
-                    else if (iIppIndex == 10)
+                    else if (iRetryIndex == 10)
                     {
                         break;
                     }
 
-                    // The number of dots cycles 1, 2, 3 as iIppIndex counts up, so the status line
+                    // The number of dots cycles 1, 2, 3 as iRetryIndex counts up, so the status line
                     // visibly animates between attempts.
-                    idx = iIppIndex % 3;
+                    idx = iRetryIndex % 3;
                     if (idx == 0)
                         labelStr = "Connecting.";
                     else if (idx == 1)
@@ -907,7 +907,7 @@ namespace VirtualRouterClient
 
                     Thread.Sleep(3 * 1000);
 
-                    iIppIndex = iIppIndex + 1;
+                    iRetryIndex = iRetryIndex + 1;
                     isUploadStarted = true;
                 } while (true);
 
@@ -1024,7 +1024,7 @@ namespace VirtualRouterClient
         private void WaitForObtainDhcpIpAddressThread(object param)
         {
             bool retVal = false;
-            int iIppIndex = 0;
+            int iRetryIndex = 0;
             string interfaceName = "";
             string ipAddr = "";
             int channel = -1;
@@ -1038,7 +1038,7 @@ namespace VirtualRouterClient
             // The loop polls up to 20 times, 2 seconds apart, which is about 40 seconds. The link
             // counts as ready only with a usable IPv4 address whose gateway answers
             // Wifi.IsRemoteComputerAccessible.
-            for (iIppIndex = 0; iIppIndex < 20; iIppIndex++)
+            for (iRetryIndex = 0; iRetryIndex < 20; iRetryIndex++)
             {
                 retVal = RetrieveActiveWirelessNetworkInformation(out interfaceName, out ipAddr, out channel, out quality);
                 if (retVal == true)
@@ -1057,19 +1057,19 @@ namespace VirtualRouterClient
                 if (retVal == true)
                     break;
 
-                idx = iIppIndex % 3;
+                idx = iRetryIndex % 3;
                 if (idx == 0)
-                    statusDescription = string.Format("Waiting for DHCP address.", iIppIndex);
+                    statusDescription = string.Format("Waiting for DHCP address.", iRetryIndex);
                 else if (idx == 1)
-                    statusDescription = string.Format("Waiting for DHCP address..", iIppIndex);
+                    statusDescription = string.Format("Waiting for DHCP address..", iRetryIndex);
                 else if (idx == 2)
-                    statusDescription = string.Format("Waiting for DHCP address...", iIppIndex);
+                    statusDescription = string.Format("Waiting for DHCP address...", iRetryIndex);
                 Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { statusDescription });
 
                 Thread.Sleep(2 * 1000);
             }
 
-            Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] retry index = {0} ({1}, {2}, {3}, {4})", iIppIndex, interfaceName, ipAddr, channel, quality);
+            Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] retry index = {0} ({1}, {2}, {3}, {4})", iRetryIndex, interfaceName, ipAddr, channel, quality);
 
             // The address and gateway are checked again after the loop. When all 20 tries are used
             // up, retVal still holds the last result and does not by itself tell whether the lease
@@ -1347,7 +1347,7 @@ namespace VirtualRouterClient
             Wlan.WlanAvailableNetwork[] wlanBssEntries2 = iface.GetAvailableNetworkList(0);
             network = wlanBssEntries2[idx];
 
-            int iIppIndex = 0;
+            int iRetryIndex = 0;
             string[] myDroppedFiles = (string[])e.Data.GetData(DataFormats.FileDrop);
             // While any transfer thread is still running, a new drop reuses the current link only
             // if it goes to the same SSID. Drops for a different network are refused and not
@@ -1401,13 +1401,13 @@ namespace VirtualRouterClient
                             Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { statusDescription });
 
                             _targetIPAddress = RetrieveGatewayIPAddress(iface.InterfaceName);
-                            iIppIndex = iIppIndex + 1;
+                            iRetryIndex = iRetryIndex + 1;
                             // The counter is checked before the ping, so the 20th pass gives up
                             // without pinging. The user sees an error, and the dropped files stay in
                             // _FileDropCollection.
-                            if (iIppIndex == 20)
+                            if (iRetryIndex == 20)
                             {
-                                iIppIndex = 0;
+                                iRetryIndex = 0;
                                 statusDescription = string.Format("Unable to connect to the remote computer. Please try again.");
                                 MessageBox.Show(statusDescription, WLAN_PRODUCT_NAME, MessageBoxButton.OK, MessageBoxImage.Error);
                                 statusDescription = " ";
