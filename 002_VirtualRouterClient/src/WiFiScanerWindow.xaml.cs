@@ -859,7 +859,7 @@ namespace VirtualRouterClient
             int retVal = 0;
             int iRetryIndex = 0;
 
-            ClientMech ms = new ClientMech();
+            ClientMech clientMech = new ClientMech();
             StringCollection uploadFileCollection = (StringCollection)client;
             string labelStr = "";
             int idx = 0;
@@ -884,7 +884,7 @@ namespace VirtualRouterClient
                 // up.
                 do
                 {
-                    retVal = ms.Connect(_targetIPAddress, WLAN_HOST_PORT);
+                    retVal = clientMech.Connect(_targetIPAddress, WLAN_HOST_PORT);
                     if (retVal == 0)
                     {
                         break;
@@ -916,7 +916,7 @@ namespace VirtualRouterClient
                     labelStr = "Waiting for permission ...";
                     Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { labelStr });
 
-                    isUploadStarted = ms.StartAsynUploadFile(uploadFileCollection, WLAN_SHARE_FOLDER);
+                    isUploadStarted = clientMech.StartAsynUploadFile(uploadFileCollection, WLAN_SHARE_FOLDER);
                     if (isUploadStarted == true)
                     {
                         // idx counts down one per second while the peer has not answered. 15 polls
@@ -926,12 +926,12 @@ namespace VirtualRouterClient
                         do
                         {
                             Thread.Sleep(1 * 1000);
-                            status = ms.CheckUploadStatus();
+                            status = clientMech.CheckUploadStatus();
                             // CMS_CLOSED ends the loop as the normal finish. After a timeout idx
                             // is 0 and the label after the loop says that sending failed.
                             if (status == ClientMechState.CMS_CLOSED)
                             {
-                                ms.StopAsynUploadFile();
+                                clientMech.StopAsynUploadFile();
                                 break;
                             }
                             else if (status == ClientMechState.CMS_OPENED)
@@ -979,7 +979,7 @@ namespace VirtualRouterClient
                                 {
                                     string msg = "Timeout! The remote computer don't respond in 15 seconds and Wi-Fi Share has cancelled this operation.";
                                     MessageBox.Show(msg, "Error");
-                                    ms.StopAsynUploadFile();
+                                    clientMech.StopAsynUploadFile();
                                     break;
                                 }
                             }
@@ -2206,17 +2206,17 @@ namespace VirtualRouterClient
 
             Socket s;
             Byte[] b = new Byte[1];
-            ClientClassEx ClientClassEx = new ClientClassEx();
+            ClientClassEx clientClassEx = new ClientClassEx();
 
-            ClientClassEx.startListen(connection);
+            clientClassEx.startListen(connection);
 
             do
             {
                 // The handler stops polling once ClientClassEx reports that the peer closed the
                 // connection or that sending was refused.
-                if (ClientClassEx.Status == ServerListenerState.SLS_RECEIVE_CLOSE_CONNECTION)
+                if (clientClassEx.Status == ServerListenerState.SLS_RECEIVE_CLOSE_CONNECTION)
                     break;
-                if (ClientClassEx.Status == ServerListenerState.SLS_DISALLOW_SENDING_FILE)
+                if (clientClassEx.Status == ServerListenerState.SLS_DISALLOW_SENDING_FILE)
                     break;
 
                 try
