@@ -27,19 +27,19 @@ namespace AirSmartInstall
             bool isUserAdded = NetApi.NetApi_NetUserAdd();
 
             // Path to Shared Folder
-            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            desktop += @"\" + NetApi.LOCAL_FILE_DOWNLOAD;
+            string downloadFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            downloadFolder += @"\" + NetApi.LOCAL_FILE_DOWNLOAD;
 
             // Make the Directory
-            if (!Directory.Exists(desktop))
+            if (!Directory.Exists(downloadFolder))
             {
-                Directory.CreateDirectory(desktop);
+                Directory.CreateDirectory(downloadFolder);
             }
 
             // Give Priviledge for Read, Write, only to an account that is there
             if (isUserAdded)
             {
-                NetApi.AddDirectorySecurity(desktop,VR_CLIENT_GROUP_NAME, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
+                NetApi.AddDirectorySecurity(downloadFolder,VR_CLIENT_GROUP_NAME, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
             }
 
             // Share Network

@@ -77,8 +77,8 @@ namespace AirSmartInstall
             string lpszNetName = NetApi.NETWORK_SHARE_NAME;
             string lpszRemark = "This is a airfile share";
 
-            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            desktop += @"\" + NetApi.LOCAL_FILE_DOWNLOAD;
+            string downloadFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            downloadFolder += @"\" + NetApi.LOCAL_FILE_DOWNLOAD;
 
             SHARE_INFO_502 si502 = new SHARE_INFO_502();
             si502.shi502_netname = lpszNetName;
@@ -87,7 +87,7 @@ namespace AirSmartInstall
             si502.shi502_permissions = 0;
             si502.shi502_max_uses = -1;   //unlimited number of users
             si502.shi502_current_uses = 0;
-            si502.shi502_path = desktop;
+            si502.shi502_path = downloadFolder;
             si502.shi502_passwd = null;
             si502.shi502_reserved = 0;
             si502.shi502_security_descriptor = IntPtr.Zero;
