@@ -489,7 +489,7 @@ namespace VirtualRouterClient
                 // 1. Allow drop operation if ssid is connect with device(SSID).
                 // 2. Allow drop file(s) if it to exist file(s), too.
                 //
-                retVal = IsConnectedBySsid(RowIndex) ? true : false;
+                retVal = IsConnectedBySsid(RowIndex);
             }
             else
             {
@@ -521,7 +521,7 @@ namespace VirtualRouterClient
                 return retVal;
             }
 
-            WirelessLanData item = (WirelessLanData)_WirelessLanCollection[realRowIndex];
+            WirelessLanData item = _WirelessLanCollection[realRowIndex];
             if (item.serviceSetId.Length == 0)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] Error: serviceSetId is empty");
@@ -547,7 +547,7 @@ namespace VirtualRouterClient
 
         private bool IsSsidListViewEmpty()
         {
-            return (_WirelessLanCollection.Count == 0) ? true : false;
+            return _WirelessLanCollection.Count == 0;
         }
 
         private bool RetrieveComputerNameFromWlanCollection(int dropRowIndex, out string computerName)
@@ -568,7 +568,7 @@ namespace VirtualRouterClient
             else if (realRowIndex >= _WirelessLanCollection.Count)
                 return retVal;
 
-            item = (WirelessLanData)_WirelessLanCollection[realRowIndex];
+            item = _WirelessLanCollection[realRowIndex];
             if (item.serviceSetId.Length == 0)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] Error: serviceSetId is empty");
@@ -1107,7 +1107,7 @@ namespace VirtualRouterClient
                 }
                 else
                 {
-                    statusDescription = string.Format("Unable to get IP address from remote computer. Please try again.");
+                    statusDescription = "Unable to get IP address from remote computer. Please try again.";
                 }
                 Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { "" });
                 MessageBox.Show(statusDescription, WLAN_PRODUCT_NAME, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1131,7 +1131,7 @@ namespace VirtualRouterClient
         /// </summary>
         private bool IsFileDropCollectionEmpty()
         {
-            return (_FileDropCollection.Count == 0) ? true : false;
+            return _FileDropCollection.Count == 0;
         }
 
         private void ClearActiveThreadFileTransmissions()
@@ -1142,7 +1142,7 @@ namespace VirtualRouterClient
 
         private bool IsActiveThreadFileTransmissionsEmpty()
         {
-            return (_ActiveThreadFileTransmissions.Count == 0) ? true : false;
+            return _ActiveThreadFileTransmissions.Count == 0;
         }
 
         void wlanListView_DragEnter(object sender, DragEventArgs e)
@@ -1297,7 +1297,7 @@ namespace VirtualRouterClient
             // The dropped row is kept so DoAcceptFileTransferCallback(Guid) can find the target
             // network again after the connect and DHCP steps finish.
             _listViewDropIndex = clickIndex;
-            item = (WirelessLanData)_WirelessLanCollection[clickIndex];
+            item = _WirelessLanCollection[clickIndex];
             Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] serviceSetId = " + item.serviceSetId);
             if (item.serviceSetId.Length == 0)
             {
@@ -1408,7 +1408,7 @@ namespace VirtualRouterClient
                             if (iRetryIndex == 20)
                             {
                                 iRetryIndex = 0;
-                                statusDescription = string.Format("Unable to connect to the remote computer. Please try again.");
+                                statusDescription = "Unable to connect to the remote computer. Please try again.";
                                 MessageBox.Show(statusDescription, WLAN_PRODUCT_NAME, MessageBoxButton.OK, MessageBoxImage.Error);
                                 statusDescription = " ";
                                 Dispatcher.Invoke(new OnDisplayWlanNotification(statusbar_OnDisplayWlanNotification), new object[] { statusDescription });

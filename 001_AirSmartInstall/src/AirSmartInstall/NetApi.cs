@@ -48,7 +48,7 @@ namespace AirSmartInstall
             uinfo.ui2_domainname = null;
             uint paramError;
 
-            switch (NetUseAdd(null, (uint)2, ref uinfo, out paramError))
+            switch (NetUseAdd(null, 2, ref uinfo, out paramError))
             {
                 case 0:
                     break;
