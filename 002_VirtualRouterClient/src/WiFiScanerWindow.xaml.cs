@@ -470,13 +470,11 @@ namespace VirtualRouterClient
         private bool IsAllowFileDrop(object sender, DragEventArgs e)
         {
             bool retVal = false;
-            int RowIndex = -1;
-
-            RowIndex = retrieveIndexUnderDragCursor();
+            int RowIndex = retrieveIndexUnderDragCursor();
 
             // retreieve the index of first item in the listview
             // that's intersecting the location
-            if (RowIndex == -1)
+            if (RowIndex == LISTVIEW_UNSELECTED_INDEX)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "]  the drop location is unrecognized.");
                 return retVal;
@@ -502,17 +500,15 @@ namespace VirtualRouterClient
         private bool IsConnectedBySsid(int dropRowIndex)
         {
             bool retVal = true;
-            int realRowIndex = -1;
 
-            realRowIndex = dropRowIndex;
             // A row outside the list counts as allowed here. Only a known row is checked against
             // the announced senders.
-            if (realRowIndex == -1)
+            if (dropRowIndex == LISTVIEW_UNSELECTED_INDEX)
                 return true;
 
             if (_WirelessLanCollection.Count == 0)
                 return true;
-            else if (realRowIndex >= _WirelessLanCollection.Count)
+            else if (dropRowIndex >= _WirelessLanCollection.Count)
                 return true;
 
             // With no announced sender a row is allowed too, like the unknown cases above.
@@ -521,7 +517,7 @@ namespace VirtualRouterClient
                 return retVal;
             }
 
-            WirelessLanData item = _WirelessLanCollection[realRowIndex];
+            WirelessLanData item = _WirelessLanCollection[dropRowIndex];
             if (item.serviceSetId.Length == 0)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] Error: serviceSetId is empty");
@@ -553,22 +549,20 @@ namespace VirtualRouterClient
         private bool RetrieveComputerNameFromWlanCollection(int dropRowIndex, out string computerName)
         {
             bool retVal = false;
-            int realRowIndex = -1;
             WirelessLanData item;
             string tempStr = "";
 
             computerName = "";
 
-            realRowIndex = dropRowIndex;
-            if (realRowIndex == -1)
+            if (dropRowIndex == LISTVIEW_UNSELECTED_INDEX)
                 return retVal;
 
             if (_WirelessLanCollection.Count == 0)
                 return retVal;
-            else if (realRowIndex >= _WirelessLanCollection.Count)
+            else if (dropRowIndex >= _WirelessLanCollection.Count)
                 return retVal;
 
-            item = _WirelessLanCollection[realRowIndex];
+            item = _WirelessLanCollection[dropRowIndex];
             if (item.serviceSetId.Length == 0)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] Error: serviceSetId is empty");
@@ -1193,12 +1187,10 @@ namespace VirtualRouterClient
 
         void wlanListView_Drop(object sender, DragEventArgs e)
         {
-            int RowIndex = -1;
-
-            RowIndex = retrieveIndexUnderDragCursor();
+            int RowIndex = retrieveIndexUnderDragCursor();
             // ensure that you get the dropped index only if you
             // have dropped the Item the ListView not in btw.
-            if (RowIndex == -1)
+            if (RowIndex == LISTVIEW_UNSELECTED_INDEX)
             {
                 Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "]  the drop location is unrecognized.");
                 return;
@@ -1286,18 +1278,16 @@ namespace VirtualRouterClient
             WirelessLanData item;
             WlanClient.WlanInterface iface;
             Wlan.WlanAvailableNetwork network;
-            int clickIndex = -1;
             int idx2 = 0;
             string statusDescription = "";
 
-            clickIndex = dropRowIndex;
-            if (clickIndex == -1)
+            if (dropRowIndex == LISTVIEW_UNSELECTED_INDEX)
                 return;
 
             // The dropped row is kept so DoAcceptFileTransferCallback(Guid) can find the target
             // network again after the connect and DHCP steps finish.
-            _listViewDropIndex = clickIndex;
-            item = _WirelessLanCollection[clickIndex];
+            _listViewDropIndex = dropRowIndex;
+            item = _WirelessLanCollection[dropRowIndex];
             Console.WriteLine("[" + MethodBase.GetCurrentMethod().Name + "] serviceSetId = " + item.serviceSetId);
             if (item.serviceSetId.Length == 0)
             {
