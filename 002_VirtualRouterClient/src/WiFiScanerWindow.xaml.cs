@@ -1408,9 +1408,7 @@ namespace VirtualRouterClient
                             if (_targetIPAddress.Length > 0 && _targetIPAddress != "0.0.0.0" && _targetIPAddress.IndexOf("169.") != 0)
                             {
                                 PingReply pingReply = pingSender.Send(_targetIPAddress);
-                                // The status is compared by its enum name, so "Success" must match
-                                // IPStatus.Success exactly.
-                                if (pingReply.Status.ToString() == "Success")
+                                if (pingReply.Status == IPStatus.Success)
                                 {
                                     break;
                                 }
@@ -2224,9 +2222,9 @@ namespace VirtualRouterClient
                 }
                 catch (SocketException e)
                 {
-                    // Winsock error 10035 is WSAEWOULDBLOCK. It means the socket is still alive,
-                    // so only other errors end the loop.
-                    if (e.NativeErrorCode.Equals(10035))
+                    // WouldBlock (Winsock error 10035) means the socket is still alive, so only
+                    // other errors end the loop.
+                    if (e.SocketErrorCode == SocketError.WouldBlock)
                         Console.WriteLine("Still Connected, but the Send would block");
                     else
                     {
